@@ -454,13 +454,13 @@ public class TextureMeshGenerator : MonoBehaviour
                     if (temp2 > temp1)
                     {
                         // Min on edge t = 0
-                        s = temp1 <= 0 ? 1 : b0 >= 0 ? 0 : -b0 / a00;
+                        s = b0 >= 0 ? 0 : -b0 >= a00 ? 1 : -b0 / a00;
                         t = 0;
                     }
                     else
                     {
                         // Min on edge s = 0
-                        t = temp2 <= 0 ? 1 : b1 >= 0 ? 0 : -b1 / a11;
+                        t = b1 >= 0 ? 0 : -b1 >= a11 ? 1 : -b1 / a11;
                         s = 0;
                     }
                 }
@@ -516,8 +516,8 @@ public class TextureMeshGenerator : MonoBehaviour
                 // Min on edge s + t = 1
                 var hyp3 = temp5 - temp4;
 
-                s = hyp3 >= hyp1 ? 1 : hyp3 / hyp1;
-                t = 1 - s;
+                t = hyp3 >= hyp1 ? 1 : hyp3 / hyp1;
+                s = 1 - t;
             }
             else
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -61,6 +62,15 @@ public class ModelTests
         Assert.Equal(new[] { null, near, far }, vertices);
     }
 
+    [Fact]
+    public void ClosestPointOnTriangleIsTheNearest()
+    {
+        // Beyond corner a, beyond edge bc with t < 0, and over the face.
+        Assert.Equal(new Vector3(1f, 0f, 0f), Closest(new Vector3(2f, 0f, 0f), new Vector3(-1f, 1f, 0f), new Vector3(1f, -2f, 0f)));
+        Assert.Equal(new Vector3(2.5f, 0.5f, 0f), Closest(new Vector3(2f, 0f, 0f), new Vector3(4f, 2f, 0f), new Vector3(4f, -1f, 0f)));
+        Assert.Equal(new Vector3(0.5f, 0.5f, 0f), Closest(new Vector3(2f, 0f, 0f), new Vector3(0f, 2f, 0f), new Vector3(0.5f, 0.5f, 1f)));
+    }
+
     private static Vertex At(float x, float y, float z)
     {
         return new Vertex(new Vector3(x, y, z), 0, 1f, null);
@@ -69,5 +79,15 @@ public class ModelTests
     private static (Vertex, Vertex) Ends(Edge edge)
     {
         return (edge.a, edge.b);
+    }
+
+    /// <summary>
+    /// The triangle's corner a is the origin.
+    /// </summary>
+    private static Vector3 Closest(Vector3 b, Vector3 c, Vector3 point)
+    {
+        Triangle triangle = new Triangle(new Vertex(Vector3.zero, 0, 1f, null), new Vertex(b, 1, 1f, null), new Vertex(c, 2, 1f, null), Vector3.zero, 0);
+        MethodInfo method = typeof(TextureMeshGenerator).GetMethod("ClosestPointOnTriangle", BindingFlags.Instance | BindingFlags.NonPublic);
+        return (Vector3)method.Invoke(new TextureMeshGenerator(), new object[] { triangle, point });
     }
 }
