@@ -105,15 +105,19 @@ public static class Example
         foreach (string line in File.ReadAllLines(path))
         {
             string[] parts = line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length > 3 && parts[0] == "v")
+            if (parts.Length < 4)
+            {
+                continue;
+            }
+            if (parts[0] == "v")
             {
                 positions.Add(ParseVector(parts));
             }
-            else if (parts.Length > 3 && parts[0] == "vn")
+            else if (parts[0] == "vn")
             {
                 normals.Add(ParseVector(parts));
             }
-            else if (parts.Length > 3 && parts[0] == "f")
+            else if (parts[0] == "f")
             {
                 int first = vertices.Count;
                 for (int i = 1; i < parts.Length; i++)

@@ -30,7 +30,11 @@ namespace UnityEngine
         /// </summary>
         public Vector3 normalized
         {
-            get { return magnitude > 0f ? this / magnitude : zero; }
+            get
+            {
+                float length = magnitude;
+                return length > 0f ? this / length : zero;
+            }
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b)
