@@ -381,6 +381,11 @@ public class TextureMeshGenerator : MonoBehaviour
 
         foreach (Triangle textureTriangle in triangle.triangleNeighbourhood)
         {
+            // The neighbourhood holds the triangle itself, whose points are already added above.
+            if (textureTriangle == triangle)
+            {
+                continue;
+            }
             foreach (Vertex vertex in textureTriangle.textureVertices)
             {
                 if (vertex.position != notIncluded)
