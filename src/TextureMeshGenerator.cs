@@ -558,11 +558,11 @@ public class TextureMeshGenerator : MonoBehaviour
 
         // Copies the geometry object to carry the new mesh, parented to this transform so it
         // follows the orbit.
-        GameObject courtesanObject = Instantiate(geometryContainer, transform.position, transform.rotation) as GameObject;
-        courtesanObject.transform.parent = transform;
-        courtesanObject.name = "Texture";
+        GameObject textureContainer = Instantiate(geometryContainer, transform.position, transform.rotation) as GameObject;
+        textureContainer.transform.parent = transform;
+        textureContainer.name = "Texture";
 
-        courtesanObject.GetComponentInChildren<MeshRenderer>().material = textureMaterial;
+        textureContainer.GetComponentInChildren<MeshRenderer>().material = textureMaterial;
         List<Triangle> textureTriangles = new List<Triangle>();
 
         if (colorVertices)
@@ -644,7 +644,7 @@ public class TextureMeshGenerator : MonoBehaviour
             newMesh.triangles = triangles;
             newMesh.colors = colors;
 
-            courtesanObject.GetComponentInChildren<MeshFilter>().mesh = newMesh;
+            textureContainer.GetComponentInChildren<MeshFilter>().mesh = newMesh;
         }
         else
         {
@@ -745,7 +745,7 @@ public class TextureMeshGenerator : MonoBehaviour
             newMesh.triangles = triangles;
             newMesh.colors = colors;
 
-            courtesanObject.GetComponentInChildren<MeshFilter>().mesh = newMesh;
+            textureContainer.GetComponentInChildren<MeshFilter>().mesh = newMesh;
         }
     }
 
