@@ -445,7 +445,7 @@ public class TextureMeshGenerator : MonoBehaviour
         float s = (a01 * b1) - (a11 * b0);
         float t = (a01 * b0) - (a00 * b1);
 
-        var hyp1 = a00 - (2 * a01) + a11;
+        var hypotenuse = a00 - (2 * a01) + a11;
 
         if (s + t <= det)
         {
@@ -453,10 +453,7 @@ public class TextureMeshGenerator : MonoBehaviour
             {
                 if (t < 0)
                 {
-                    var temp1 = b0;
-                    var temp2 = b1;
-
-                    if (temp2 > temp1)
+                    if (b1 > b0)
                     {
                         // Min on edge t = 0
                         s = b0 >= 0 ? 0 : -b0 >= a00 ? 1 : -b0 / a00;
@@ -485,49 +482,51 @@ public class TextureMeshGenerator : MonoBehaviour
             else
             {
                 // Min on face 
-                var temp = 1 / det;
+                var inverseDet = 1 / det;
 
-                s *= temp;
-                t *= temp;
+                s *= inverseDet;
+                t *= inverseDet;
             }
         }
         else if (s < 0)
         {
-            var temp2 = a01 + b0;
-            var temp3 = a11 + b1;
+            // Half the slopes along s and t at corner c (s = 0, t = 1)
+            var slopeS = a01 + b0;
+            var slopeT = a11 + b1;
 
-            if (temp3 > temp2)
+            if (slopeT > slopeS)
             {
                 // Min on edge s + t = 1
-                var hyp2 = temp3 - temp2;
+                var numer = slopeT - slopeS;
 
-                s = hyp2 >= hyp1 ? 1 : hyp2 / hyp1;
+                s = numer >= hypotenuse ? 1 : numer / hypotenuse;
                 t = 1 - s;
             }
             else
             {
                 // Min on edge s = 0
                 s = 0;
-                t = temp3 <= 0 ? 1 : b1 >= 0 ? 0 : -b1 / a11;
+                t = slopeT <= 0 ? 1 : b1 >= 0 ? 0 : -b1 / a11;
             }
         }
         else if (t < 0)
         {
-            var temp4 = a01 + b1;
-            var temp5 = a00 + b0;
+            // Half the slopes along t and s at corner b (s = 1, t = 0)
+            var slopeT = a01 + b1;
+            var slopeS = a00 + b0;
 
-            if (temp5 > temp4)
+            if (slopeS > slopeT)
             {
                 // Min on edge s + t = 1
-                var hyp3 = temp5 - temp4;
+                var numer = slopeS - slopeT;
 
-                t = hyp3 >= hyp1 ? 1 : hyp3 / hyp1;
+                t = numer >= hypotenuse ? 1 : numer / hypotenuse;
                 s = 1 - t;
             }
             else
             {
                 // Min on edge t = 0
-                s = temp5 <= 0 ? 1 : b0 >= 0 ? 0 : -b0 / a00;
+                s = slopeS <= 0 ? 1 : b0 >= 0 ? 0 : -b0 / a00;
                 t = 0;
             }
         }
@@ -542,7 +541,7 @@ public class TextureMeshGenerator : MonoBehaviour
             }
             else
             {
-                s = numer >= hyp1 ? 1 : numer / hyp1;
+                s = numer >= hypotenuse ? 1 : numer / hypotenuse;
             }
             t = 1 - s;
         }
